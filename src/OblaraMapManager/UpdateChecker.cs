@@ -1,0 +1,249 @@
+using System;
+using System.Net;
+using System.IO;
+using System.Windows.Forms;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Diagnostics;
+
+namespace MapManager
+{
+    public class UpdateChecker
+    {
+
+        double m_latestVersion;
+        Uri m_mapLink;
+        Uri m_download;
+        Uri m_mapList;
+        Uri m_update;
+        List<CsGoMap> m_maps;
+
+        public UpdateChecker()
+        {
+            m_latestVersion = 0;
+            m_update = new Uri("http://updates.example/mappack/MapPack.txt");
+            m_mapLink = new Uri("http://maps.example/banor/csgo.zip");
+            m_mapList = new Uri("http://maps.example/Maps.txt");
+            m_download = new Uri("http://updates.example/mappack/MapManager_2.0.exe");
+            m_maps = new List<CsGoMap>();
+        }
+
+        public List<CsGoMap> MapList
+        {
+            get { return m_maps; }
+        }
+
+        public void fetchMapList()
+        {
+            try
+            {
+                m_maps.Clear();
+
+                HttpWebRequest webreq = (HttpWebRequest)WebRequest.Create(m_mapList);
+                webreq.CachePolicy = new System.Net.Cache.HttpRequestCachePolicy(System.Net.Cache.HttpRequestCacheLevel.NoCacheNoStore);
+                HttpWebResponse webres = (HttpWebResponse)webreq.GetResponse();
+
+                HttpStatusCode webStatus = webres.StatusCode;
+
+                if (0 == webres.ContentLength)
+                {
+                    return;
+                }
+
+                //Read text in file
+                Stream ms = new MemoryStream();
+                Stream str = webres.GetResponseStream();
+                byte[] data = new byte[4096];
+                long size = 0;
+                long toRead = webres.ContentLength;
+                while (size != toRead)
+                {
+                    //Download file
+                    int numRead = str.Read(data, 0, 4096);
+                    size += numRead;
+
+                    if (numRead > 0)
+                    {
+                        ms.Write(data, 0, numRead);
+                    }
+                    else if (numRead == 0 && toRead == -1)
+                    {
+                        break;
+                    }
+                }
+
+                webres.Close();
+                ms.Seek(0, SeekOrigin.Begin);
+                StreamReader reader = new StreamReader(ms);
+
+                while (!reader.EndOfStream)
+                {
+                    string txt = reader.ReadLine();
+                    txt = txt.Substring(1);
+                    string name = txt.Substring(0, txt.IndexOf('\"'));
+                    txt = txt.Substring(name.Length + 2);
+                    string code = txt.Substring(0, txt.IndexOf(' '));
+                    txt = txt.Substring(code.Length + 1);
+
+                    m_maps.Add(new CsGoMap(name, txt, code));
+                }
+            }
+            catch (Exception e)
+            {
+                MessageBox.Show("Caught an exception in UpdateChecker::fetchMapList()\n\n" + e.Message,
+                                   "Exception",
+                                   MessageBoxButtons.OK);
+            }
+        }
+
+        //Check if there are any updates
+        public void checkForUpdate()
+        {
+            try
+            {
+                HttpWebRequest webreq = (HttpWebRequest)WebRequest.Create(m_update);
+                webreq.CachePolicy = new System.Net.Cache.HttpRequestCachePolicy(System.Net.Cache.HttpRequestCacheLevel.NoCacheNoStore);
+
+                HttpWebResponse webres = (HttpWebResponse)webreq.GetResponse();
+                if (webres.StatusCode != HttpStatusCode.OK)
+                {
+                    return;
+                }
+
+                if (0 == webres.ContentLength)
+                {
+                    return;
+                }
+
+                //Read text in file
+                Stream ms = new MemoryStream();
+                Stream str = webres.GetResponseStream();
+                byte[] data = new byte[4096];
+                long size = 0;
+                long toRead = webres.ContentLength;
+                while (size != toRead)
+                {
+                    //Download file
+                    int numRead = str.Read(data, 0, 4096);
+                    size += numRead;
+
+                    if (numRead > 0)
+                    {
+                        ms.Write(data, 0, numRead);
+                    }
+                    else if (numRead == 0 && toRead == -1)
+                    {
+                        break;
+                    }
+                }
+
+                webres.Close();
+                ms.Seek(0, SeekOrigin.Begin);
+                StreamReader reader = new StreamReader(ms);
+
+                while (!reader.EndOfStream)
+                {
+                    string txt = reader.ReadLine();
+                    if (txt.Contains("="))
+                    {
+                        if (txt.StartsWith("Version"))
+                        {
+                            string ver = txt.Substring(txt.IndexOf('=') + 1);
+                            m_latestVersion = Double.Parse(ver, CultureInfo.InvariantCulture);
+                        }
+                        else if (txt.StartsWith("MapZip"))
+                        {
+                            m_mapLink = new Uri(txt.Substring(txt.IndexOf('=') + 1));
+                        }
+                        else if (txt.StartsWith("Download"))
+                        {
+                            m_download = new Uri(txt.Substring(txt.IndexOf('=') + 1));
+                        }
+
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                MessageBox.Show("Caught an exception in UpdateChecker::checkForUpdate()\n\n" + e.Message,
+                                   "Exception",
+                                   MessageBoxButtons.OK);
+            }
+        }
+
+        //Update the program
+        public void update()
+        {
+            try
+            {
+                HttpWebRequest webreq = (HttpWebRequest)WebRequest.Create(m_download);
+                HttpWebResponse webres = (HttpWebResponse)webreq.GetResponse();
+
+                if (webres.StatusCode != HttpStatusCode.OK)
+                {
+                    return;
+                }
+
+                if (0 == webres.ContentLength)
+                {
+                    return;
+                }
+
+
+                if (File.Exists(Application.UserAppDataPath + "\\update.exe"))
+                {
+                    File.Delete(Application.UserAppDataPath + "\\update.exe");
+                }
+
+                Stream fs = new FileStream(Application.UserAppDataPath + "\\update.exe", FileMode.CreateNew, FileAccess.Write, FileShare.Read, 512);
+
+                Stream str = webres.GetResponseStream();
+                byte[] data = new byte[4096];
+                long size = 0;
+                long toRead = webres.ContentLength;
+                while (size != toRead)
+                {
+                    //Download file
+                    int numRead = str.Read(data, 0, 4096);
+                    size += numRead;
+
+                    if (numRead > 0)
+                    {
+                        fs.Write(data, 0, numRead);
+                    }
+                    else if (numRead == 0 && toRead == -1)
+                    {
+                        break;
+                    }
+                }
+
+                webres.Close();
+                webres = null;
+                webreq = null;
+                fs.Flush();
+                fs.Close();
+                fs = null;
+
+                ProcessStartInfo info = new ProcessStartInfo();
+                info.UseShellExecute = true;
+                info.FileName = "update.exe";
+                info.WorkingDirectory = Application.UserAppDataPath;
+                Process.Start(info);
+
+                Application.Exit();
+                return;
+            }
+            catch (Exception e)
+            {
+                MessageBox.Show("Caught an exception in UpdateChecker::update()\n\n" + e.Message,
+                                   "Exception",
+                                   MessageBoxButtons.OK);
+            }
+            
+        }
+
+        public double LatestVersion { get { return m_latestVersion; } }
+        public Uri MapUri { get { return m_mapLink; } }
+        public Uri UpdateUri { get { return m_download; } }
+    }
+}
