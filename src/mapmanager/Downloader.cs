@@ -125,6 +125,7 @@ namespace MapManager
 
                     int bodyStartInBuffer = fileStartIndex + 4 - (content.Length - rcv);
                     m_stream.Write(buffer, bodyStartInBuffer, (rcv - bodyStartInBuffer));
+                    m_downloaded += rcv - bodyStartInBuffer;
 
                     if (header.Contains("Content-Length"))
                     {
