@@ -190,12 +190,13 @@ namespace MapManager
                 }
 
 
-                if (File.Exists(Application.UserAppDataPath + "\\update.exe"))
+                string path = Path.Combine(Application.UserAppDataPath, "update.exe");
+                if (File.Exists(path))
                 {
-                    File.Delete(Application.UserAppDataPath + "\\update.exe");
+                    File.Delete(path);
                 }
 
-                Stream fs = new FileStream(Application.UserAppDataPath + "\\update.exe", FileMode.CreateNew, FileAccess.Write, FileShare.Read, 512);
+                Stream fs = new FileStream(path, FileMode.CreateNew, FileAccess.Write, FileShare.Read, 512);
 
                 Stream str = webres.GetResponseStream();
                 byte[] data = new byte[4096];
@@ -226,7 +227,7 @@ namespace MapManager
 
                 ProcessStartInfo info = new ProcessStartInfo();
                 info.UseShellExecute = true;
-                info.FileName = "update.exe";
+                info.FileName = path;
                 info.WorkingDirectory = Application.UserAppDataPath;
                 Process.Start(info);
 
