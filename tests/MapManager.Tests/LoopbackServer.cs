@@ -54,8 +54,8 @@ namespace MapManager.Tests
                             head += Encoding.ASCII.GetString(buffer, 0, numRead);
                         }
 
-                        //Proxy-form requests name the whole URI, origin-form ones only the path
                         Requests++;
+                        //Proxy-form requests name the whole URI, origin-form ones only the path
                         string path = new Uri(new Uri(Address), head.Split(' ')[1]).AbsolutePath;
                         byte[] body;
                         string status = Bodies.TryGetValue(path, out body) ? "200 OK" : "404 Not Found";
