@@ -82,6 +82,11 @@ namespace MapManager
                         byte[] buffer = new byte[4096];
                         Stream str = zf.GetInputStream(ze);
                         String outpath = Path.Combine(input.OutDir, ze.Name);
+                        //Skip an entry whose name leads out of the output folder
+                        if (!Path.GetFullPath(outpath).StartsWith(Path.GetFullPath(input.OutDir).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.Ordinal))
+                        {
+                            continue;
+                        }
                         String directoryName = Path.GetDirectoryName(outpath);
 
                         if (directoryName.Length > 0)

@@ -20,6 +20,13 @@ namespace MapManager.Tests
 
             Assert.True(done.WaitOne(10000));
             Assert.Equal(data, File.ReadAllBytes(Path.Combine(folder, "csgo", "maps", "de_test.bsp")));
+
+            //An entry that climbs out of the folder is not written
+            done.Reset();
+            unPacker.unpack(new MemoryStream(LoopbackServer.zip("../" + Path.GetFileName(folder) + ".bsp", data)), folder);
+
+            Assert.True(done.WaitOne(10000));
+            Assert.False(File.Exists(folder + ".bsp"));
         }
     }
 }
