@@ -70,6 +70,10 @@ namespace MapManager
                     {
                         break;
                     }
+                    else if (numRead == 0)
+                    {
+                        throw new EndOfStreamException("The connection closed before the whole file arrived");
+                    }
                 }
 
                 webres.Close();
@@ -134,6 +138,10 @@ namespace MapManager
                     else if (numRead == 0 && toRead == -1)
                     {
                         break;
+                    }
+                    else if (numRead == 0)
+                    {
+                        throw new EndOfStreamException("The connection closed before the whole file arrived");
                     }
                 }
 
@@ -215,6 +223,10 @@ namespace MapManager
                     else if (numRead == 0 && toRead == -1)
                     {
                         break;
+                    }
+                    else if (numRead == 0)
+                    {
+                        throw new EndOfStreamException("The connection closed before the whole file arrived");
                     }
                 }
 

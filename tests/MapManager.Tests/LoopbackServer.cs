@@ -21,6 +21,8 @@ namespace MapManager.Tests
 
         public Dictionary<string, byte[]> Bodies = new Dictionary<string, byte[]>();
         public int Requests;
+        //Bytes announced in Content-Length beyond the body, so the answer ends early
+        public int Missing;
 
         public LoopbackServer()
         {
@@ -60,7 +62,7 @@ namespace MapManager.Tests
                         byte[] body;
                         string status = Bodies.TryGetValue(path, out body) ? "200 OK" : "404 Not Found";
                         body = body ?? new byte[0];
-                        byte[] answer = Encoding.ASCII.GetBytes("HTTP/1.0 " + status + "\r\nContent-Length: " + body.Length + "\r\n\r\n").Concat(body).ToArray();
+                        byte[] answer = Encoding.ASCII.GetBytes("HTTP/1.0 " + status + "\r\nContent-Length: " + (body.Length + Missing) + "\r\n\r\n").Concat(body).ToArray();
                         str.Write(answer, 0, answer.Length);
                     }
                 }

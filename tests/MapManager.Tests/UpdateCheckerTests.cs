@@ -1,11 +1,33 @@
+using System.Diagnostics;
+using System.Linq;
 using System.Net;
 using System.Text;
+using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 
 namespace MapManager.Tests
 {
     public class UpdateCheckerTests
     {
+        //Runs job on another thread, closing the message boxes it shows; true if it ends within 10 s
+        static bool endsWithMessages(ThreadStart job)
+        {
+            Thread thread = new Thread(job);
+            thread.IsBackground = true;
+            thread.Start();
+            Stopwatch watch = Stopwatch.StartNew();
+            while (thread.IsAlive && watch.ElapsedMilliseconds < 10000)
+            {
+                foreach (Form box in Application.OpenForms.Cast<Form>().ToArray())
+                {
+                    box.Invoke(new MethodInvoker(box.Close));
+                }
+                Thread.Sleep(50);
+            }
+            return !thread.IsAlive;
+        }
+
         [Fact]
         public void checkForUpdateReadsVersionAndLinks()
         {
@@ -40,6 +62,26 @@ namespace MapManager.Tests
                 Assert.Equal("1024", checker.MapList[0].Size);
                 Assert.Equal("0a1b2c3d", checker.MapList[0].CRC);
                 Assert.Equal("aim map", checker.MapList[1].Name);
+            }
+        }
+
+        [Fact]
+        public void anAnswerCutShortEndsEachReadWithAnError()
+        {
+            using (LoopbackServer server = new LoopbackServer())
+            {
+                server.Bodies["/mappack/MapPack.txt"] = Encoding.ASCII.GetBytes("Version=2.5\r\n");
+                server.Bodies["/Maps.txt"] = Encoding.ASCII.GetBytes("\"de_dust2\" 1024 0a1b2c3d\r\n");
+                server.Bodies["/mappack/MapManager_2.0.exe"] = Encoding.ASCII.GetBytes("MZ");
+                server.Missing = 10;
+                WebRequest.DefaultWebProxy = new WebProxy(server.Address);
+                UpdateChecker checker = new UpdateChecker();
+
+                Assert.True(endsWithMessages(checker.checkForUpdate));
+                Assert.True(endsWithMessages(checker.fetchMapList));
+                Assert.True(endsWithMessages(checker.update));
+                Assert.Equal(0, checker.LatestVersion);
+                Assert.Empty(checker.MapList);
             }
         }
     }
