@@ -173,7 +173,7 @@ namespace MapManager
                 {
                     DownloadCompleteEvent(this, new EventArgs());
                 }
-                m_status = DownloadStatus.Idle;
+                m_status = m_code == HttpStatusCode.OK ? DownloadStatus.Idle : DownloadStatus.Error;
                 m_downloading = false;
             }
             catch (ThreadAbortException)

@@ -30,6 +30,18 @@ namespace MapManager.Tests
                 Assert.True(downloader.DownloadComplete);
                 Assert.Equal(100, downloader.Progress);
                 downloader.abortDownload();
+
+                //An answer other than OK ends in Error
+                server.Bodies.Clear();
+                done.Reset();
+                downloader.startDownload(new Uri(server.Address + "/banor/csgo.zip"));
+
+                Assert.True(done.WaitOne(10000));
+                while (downloader.DownloadInProgress)
+                {
+                    Thread.Sleep(10);
+                }
+                Assert.Equal(Downloader.DownloadStatus.Error, downloader.Status);
             }
         }
 
