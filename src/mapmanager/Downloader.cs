@@ -125,7 +125,6 @@ namespace MapManager
 
                     int bodyStartInBuffer = fileStartIndex + 4 - (content.Length - rcv);
                     m_stream.Write(buffer, bodyStartInBuffer, (rcv - bodyStartInBuffer));
-                    m_downloaded += rcv - bodyStartInBuffer;
 
                     if (header.Contains("Content-Length"))
                     {
@@ -140,6 +139,8 @@ namespace MapManager
                             }
                         }
                     }
+                    //Counted after Content-Length is read, so Progress never sees a count without the size
+                    m_downloaded += rcv - bodyStartInBuffer;
                 }
 
                 // On responce received.
