@@ -37,10 +37,7 @@ namespace MapManager.Tests
                 downloader.startDownload(new Uri(server.Address + "/banor/csgo.zip"));
 
                 Assert.True(done.WaitOne(10000));
-                while (downloader.DownloadInProgress)
-                {
-                    Thread.Sleep(10);
-                }
+                LoopbackServer.waitFor(() => !downloader.DownloadInProgress);
                 Assert.Equal(Downloader.DownloadStatus.Error, downloader.Status);
             }
         }

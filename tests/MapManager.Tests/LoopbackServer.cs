@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Windows.Forms;
 using ICSharpCode.SharpZipLib.Zip;
 using Xunit;
 
@@ -87,6 +89,17 @@ namespace MapManager.Tests
                 zipStream.Write(data, 0, data.Length);
             }
             return ms.ToArray();
+        }
+
+        //Pumps this thread's window messages until done() holds or 10 s have passed
+        public static void waitFor(Func<bool> done)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!done() && watch.ElapsedMilliseconds < 10000)
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
         }
 
         public static string newFolder()

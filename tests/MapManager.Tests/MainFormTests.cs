@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Reflection;
@@ -13,16 +12,6 @@ namespace MapManager.Tests
     //Needs a display: run under xvfb-run
     public class MainFormTests
     {
-        static void waitFor(Func<bool> done)
-        {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (!done() && watch.ElapsedMilliseconds < 10000)
-            {
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-        }
-
         [Fact]
         public void startListsMapsAndDownloadIsUnpackedOnlyWhenOk()
         {
@@ -54,14 +43,14 @@ namespace MapManager.Tests
                 string folder = LoopbackServer.newFolder();
                 folderBox.Text = folder;
                 downloadButton.PerformClick();
-                waitFor(() => statusLabel.Text == "Maps installed");
+                LoopbackServer.waitFor(() => statusLabel.Text == "Maps installed");
                 Assert.Equal("map", File.ReadAllText(Path.Combine(folder, "csgo", "maps", "de_map2.bsp")));
 
                 server.Bodies.Remove("/banor/csgo.zip");
                 folder = LoopbackServer.newFolder();
                 folderBox.Text = folder;
                 downloadButton.PerformClick();
-                waitFor(() => statusLabel.Text.Contains("NotFound"));
+                LoopbackServer.waitFor(() => statusLabel.Text.Contains("NotFound"));
                 Assert.Equal("Download failed: NotFound", statusLabel.Text);
                 Assert.Empty(Directory.GetFileSystemEntries(folder));
             }

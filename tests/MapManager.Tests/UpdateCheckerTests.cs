@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -16,15 +15,14 @@ namespace MapManager.Tests
             Thread thread = new Thread(job);
             thread.IsBackground = true;
             thread.Start();
-            Stopwatch watch = Stopwatch.StartNew();
-            while (thread.IsAlive && watch.ElapsedMilliseconds < 10000)
+            LoopbackServer.waitFor(delegate
             {
                 foreach (Form box in Application.OpenForms.Cast<Form>().ToArray())
                 {
                     box.Invoke(new MethodInvoker(box.Close));
                 }
-                Thread.Sleep(50);
-            }
+                return !thread.IsAlive;
+            });
             return !thread.IsAlive;
         }
 
