@@ -87,8 +87,7 @@ namespace MapManager
                 string webRequest = "GET " + fileUri.LocalPath +
                                     " HTTP/1.0 \r\n";
                 webRequest += "Host:" + fileUri.Host + "\r\n\r\n";
-                var getHeader = new byte[Encoding.ASCII.GetByteCount(webRequest)];
-                getHeader = Encoding.ASCII.GetBytes(webRequest);
+                var getHeader = Encoding.ASCII.GetBytes(webRequest);
 
                 sck.Send(getHeader);
 
@@ -106,7 +105,7 @@ namespace MapManager
                 bool headerFlag = false;
 
                 m_downloading = true;
-                while (0 < (rcv = sck.Receive(buffer, 512, SocketFlags.None)))
+                while (0 < (rcv = sck.Receive(buffer, buffer.Length, SocketFlags.None)))
                 {
                     content += Encoding.ASCII.GetString(buffer, 0, rcv);
                     if (content.Contains("\r\n\r\n"))
@@ -148,7 +147,7 @@ namespace MapManager
                 stopWatch.Start();
                 long downloadedSinceTick = 0;
                 m_status = DownloadStatus.Downloading;
-                while (m_code == HttpStatusCode.OK && 0 < (rcv = sck.Receive(buffer, 0, 512, SocketFlags.None)))
+                while (m_code == HttpStatusCode.OK && 0 < (rcv = sck.Receive(buffer, 0, buffer.Length, SocketFlags.None)))
                 {
                     m_stream.Write(buffer, 0, rcv);
                     m_downloaded += rcv;
@@ -157,7 +156,7 @@ namespace MapManager
                     if (stopWatch.ElapsedMilliseconds > 1000)
                     {
                         stopWatch.Stop();
-                        var timeElapsedInSec = stopWatch.ElapsedMilliseconds/(double)1000;
+                        var timeElapsedInSec = stopWatch.ElapsedMilliseconds / 1000.0;
                         m_downloadSpeed = (int)(downloadedSinceTick / timeElapsedInSec);
                         stopWatch.Reset();
                         stopWatch.Start();
