@@ -43,8 +43,6 @@ namespace MapManager
                 webreq.CachePolicy = new System.Net.Cache.HttpRequestCachePolicy(System.Net.Cache.HttpRequestCacheLevel.NoCacheNoStore);
                 HttpWebResponse webres = (HttpWebResponse)webreq.GetResponse();
 
-                HttpStatusCode webStatus = webres.StatusCode;
-
                 if (0 == webres.ContentLength)
                 {
                     return;
@@ -59,7 +57,7 @@ namespace MapManager
                 while (size != toRead)
                 {
                     //Download file
-                    int numRead = str.Read(data, 0, 4096);
+                    int numRead = str.Read(data, 0, data.Length);
                     size += numRead;
 
                     if (numRead > 0)
@@ -128,7 +126,7 @@ namespace MapManager
                 while (size != toRead)
                 {
                     //Download file
-                    int numRead = str.Read(data, 0, 4096);
+                    int numRead = str.Read(data, 0, data.Length);
                     size += numRead;
 
                     if (numRead > 0)
@@ -213,7 +211,7 @@ namespace MapManager
                 while (size != toRead)
                 {
                     //Download file
-                    int numRead = str.Read(data, 0, 4096);
+                    int numRead = str.Read(data, 0, data.Length);
                     size += numRead;
 
                     if (numRead > 0)
