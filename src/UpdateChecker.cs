@@ -84,10 +84,10 @@ namespace MapManager
                     txt = txt.Substring(1);
                     string name = txt.Substring(0, txt.IndexOf('\"'));
                     txt = txt.Substring(name.Length + 2);
-                    string code = txt.Substring(0, txt.IndexOf(' '));
-                    txt = txt.Substring(code.Length + 1);
+                    string mapSize = txt.Substring(0, txt.IndexOf(' '));
+                    txt = txt.Substring(mapSize.Length + 1);
 
-                    m_maps.Add(new CsGoMap(name, txt, code));
+                    m_maps.Add(new CsGoMap(name, txt, mapSize));
                 }
             }
             catch (Exception e)
