@@ -27,7 +27,7 @@ public class ListViewColumnSorter : IComparer
         listviewY = (ListViewItem)y;
 
 
-        compareResult = StrCmpLogicalW(listviewX.SubItems[ColumnToSort].Text, listviewY.SubItems[ColumnToSort].Text); ;
+        compareResult = StrCmpLogicalW(listviewX.SubItems[ColumnToSort].Text, listviewY.SubItems[ColumnToSort].Text);
 
 
         // Calculate correct return value based on object comparison
